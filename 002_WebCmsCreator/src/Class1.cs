@@ -1,0 +1,9 @@
+namespace WebCmsCreator
+{
+    public class Class1
+    {
+
+
+
+    }
+}
