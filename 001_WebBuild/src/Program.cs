@@ -18,8 +18,9 @@ namespace WebBuild
             catch (Exception ex) 
             {
                 // Failures end up here, including a missing argument; the process then exits with
-                // code zero.
+                // code one.
                 Console.WriteLine(ex.ToString());
+                Environment.Exit(1);
             }
         }
     }

@@ -196,7 +196,7 @@ namespace WebCmsCreator
                 page.Html = page.Html.Replace(Definition.TemplateHtmlUpdateTimePlaceholder, LastUpdateTimeStr);
                 page.Html = page.Html.Replace(Definition.TemplateHtmlTitlePlaceholder, page.Title);
                 page.Html = page.Html.Replace(Definition.TemplateHtmlPageUpdateTimePlaceholder, page.LastUpdate.ToString(Definition.LastUpdateFormat));
-                page.Html = page.Html.Replace(Definition.TemplateHtmlBodyPlaceholder, MiscFunctions.NullString(page.Content));
+                page.Html = page.Html.Replace(Definition.TemplateHtmlBodyPlaceholder, HtmlTags.NullString(page.Content));
 
                 // Hidden pages still get written and linked by URL, but carry a noindex robots
                 // tag; this relies on the template containing a literal "<head>".

@@ -48,12 +48,12 @@ namespace WebCmsCreator
             List<string> outputLines = new List<string>();
 
             // Each line is HTML-encoded before URL matching, so '&' in a URL appears as "&amp;"
-            // within the link.
+            // within the link; the URL characters take ';' for that.
             foreach (string line in lines)
             {
                 string encodedStr = System.Net.WebUtility.HtmlEncode(line);
 
-                Regex urlRx = new Regex(@"(?<Protocol>\w+):\/\/(?<Domain>[\w@][\w.:@]+)\/?[\w\.?=%&=\-@/$,]*");
+                Regex urlRx = new Regex(@"(?<Protocol>\w+):\/\/(?<Domain>[\w@][\w.:@]+)\/?[\w\.?=%&=\-@/$,;]*");
                 MatchCollection matches = urlRx.Matches(encodedStr);
                 string result = encodedStr;
 
@@ -76,8 +76,8 @@ namespace WebCmsCreator
         }
 
         /// <summary>
-        /// Returns the text between the first "&lt;body&gt;" and "&lt;/body&gt;". The opening tag
-        /// is matched without regard to case, the closing tag with regard to case.
+        /// Returns the text between the first "&lt;body&gt;" and "&lt;/body&gt;". Both tags are
+        /// matched without regard to case.
         /// </summary>
         public static string GenerateFromHtml(PageData page)
         {
@@ -85,7 +85,7 @@ namespace WebCmsCreator
 
             string content = File.ReadAllText(page.SrcFile);
             int i1 = content.IndexOf("<body>", StringComparison.InvariantCultureIgnoreCase) + "<body>".Length;
-            int i2 = content.IndexOf("</body>");
+            int i2 = content.IndexOf("</body>", StringComparison.InvariantCultureIgnoreCase);
 
             sb.Append(content.Substring(i1, i2 - i1));
 
