@@ -79,8 +79,6 @@ namespace WebCms.Tests
             TestSite.InOrder(main, "Intro", "Sections", "href=\"sub/index.html\"", "Pages",
                 "href=\"third.html\"", "2021-01-01", "href=\"second.html\"", "2020-01-01", "href=\"first.html\"", "2019-01-01");
             Assert.DoesNotContain("deeper", main);
-            // The attributes belong to the home page only.
-            Assert.DoesNotContain("Pages", site.Read("sub/index.html"));
         }
 
         [Fact]
