@@ -47,17 +47,22 @@ namespace WebCms.Tests
         }
 
         [Fact]
-        public void HtmlPageGivesItsBodyWhateverTheTagCase()
+        public void HtmlPageGivesItsBodyWhateverTheBodyTag()
         {
             var site = new TestSite();
             site.Write("lower.html", "<html><head><title>x</title></head><body><p>lower</p></body></html>");
             site.Write("upper.html", "<HTML><HEAD></HEAD><BODY><p>upper</p></BODY></HTML>");
+            site.Write("attrib.html", "<html><body class=\"wide\"><p>attrib</p></body></html>");
+            site.Write("bare.html", "<p>bare</p>");
 
             Assert.Equal(0, site.Build());
 
             TestSite.InOrder(site.Read("lower.html"), "<main>", "<p>lower</p>", "</main>");
             TestSite.InOrder(site.Read("upper.html"), "<main>", "<p>upper</p>", "</main>");
             Assert.DoesNotContain("<title>x</title>", site.Read("lower.html"));
+            TestSite.InOrder(site.Read("attrib.html"), "<main>", "<p>attrib</p>", "</main>");
+            Assert.DoesNotContain("wide", site.Read("attrib.html"));
+            TestSite.InOrder(site.Read("bare.html"), "<main>", "<p>bare</p>", "</main>");
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace WebCmsCreator
                     thumbnails.Add(new Tuple<string, string>(file, fullThumbFile));
                     if (Definition.SkipThumbnailGenIfExists && File.Exists(fullThumbFile))
                     {
-                        Lager.Write(LagerLevel.Debug, $"Skipping thumbnail creation for ${file}");
+                        Lager.Write(LagerLevel.Debug, $"Skipping thumbnail creation for {file}");
                     }
                     else
                     {

@@ -57,9 +57,10 @@ namespace WebCmsCreator
                 MatchCollection matches = urlRx.Matches(encodedStr);
                 string result = encodedStr;
 
-                foreach (Match match in matches)
+                // Each match is replaced at its own place, last first, so no link lands inside another.
+                foreach (Match match in matches.Cast<Match>().Reverse())
                 {
-                    result = result.Replace(match.Value, HtmlTags.A(match.Value, match.Value, null, "inline-text-link-class"));
+                    result = result.Remove(match.Index, match.Length).Insert(match.Index, HtmlTags.A(match.Value, match.Value, null, "inline-text-link-class"));
                 }
 
                 outputLines.Add(result);
@@ -76,16 +77,20 @@ namespace WebCmsCreator
         }
 
         /// <summary>
-        /// Returns the text between the first "&lt;body&gt;" and "&lt;/body&gt;". Both tags are
-        /// matched without regard to case.
+        /// Returns the text between the first "&lt;body&gt;" tag, with or without attributes, and
+        /// "&lt;/body&gt;". Both tags are matched without regard to case; a missing tag stands
+        /// for the start or the end of the file.
         /// </summary>
         public static string GenerateFromHtml(PageData page)
         {
             StringBuilder sb = new StringBuilder();
 
             string content = File.ReadAllText(page.SrcFile);
-            int i1 = content.IndexOf("<body>", StringComparison.InvariantCultureIgnoreCase) + "<body>".Length;
+            int i1 = content.IndexOf("<body", StringComparison.InvariantCultureIgnoreCase);
+            i1 = i1 < 0 ? 0 : content.IndexOf('>', i1) + 1;
             int i2 = content.IndexOf("</body>", StringComparison.InvariantCultureIgnoreCase);
+            if (i2 < i1)
+                i2 = content.Length;
 
             sb.Append(content.Substring(i1, i2 - i1));
 
