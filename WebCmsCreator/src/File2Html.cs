@@ -264,7 +264,7 @@ namespace WebCmsCreator
                 {
                     string text = Path.GetFileNameWithoutExtension(file);
                     string href = string.Empty;
-                    string proto = string.Empty;
+                    string host = string.Empty;
                     try
                     {
                         // Shortcut files are read as INI text, and the url key of the
@@ -286,7 +286,7 @@ namespace WebCmsCreator
                         // Only the host name is shown under the link; when the URL can't be
                         // parsed, the text stays empty and the link is still written.
                         Uri uri = new Uri(href);
-                        proto = uri.Host;
+                        host = uri.Host;
                     }
                     catch (Exception)
                     {
@@ -295,7 +295,7 @@ namespace WebCmsCreator
 
                     sb.AppendLine(HtmlTags.OpenTag("li", null, "url-link-li-class link-list-li-class"));
                     sb.AppendLine(HtmlTags.A(href, text, null, "url-link-class"));
-                    sb.AppendLine(HtmlTags.Tag("p", proto, null, "descriptive-text-p-class"));
+                    sb.AppendLine(HtmlTags.Tag("p", host, null, "descriptive-text-p-class"));
                     sb.AppendLine(HtmlTags.CloseTag("li"));
                 }
 
