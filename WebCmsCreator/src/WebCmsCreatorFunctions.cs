@@ -30,7 +30,7 @@ namespace WebCmsCreator
                 creator.DefinitionDir = System.IO.Path.GetDirectoryName(creator.DefinitionPath);
                 Lager.Write(LagerLevel.Warning, "Definition dir is " + creator.DefinitionDir);
 
-                WebCmsDefinition definition = (WebCmsDefinition)MiscFunctions.XmlToObect(typeof(WebCmsDefinition), definitionFileName);
+                WebCmsDefinition definition = (WebCmsDefinition)MiscFunctions.XmlToObject(typeof(WebCmsDefinition), definitionFileName);
                 Lager.Write(LagerLevel.Debug, "Successfully loaded " + definitionFileName);
                 creator.Definition = definition;
 

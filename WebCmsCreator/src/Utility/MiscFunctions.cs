@@ -36,7 +36,7 @@ namespace Utility
             return list.Split(delimiter).Contains(item);
         }
 
-        public static object XmlToObect(Type type, string fileName)
+        public static object XmlToObject(Type type, string fileName)
         {
             XmlSerializer serializer = new XmlSerializer(type);
             using (FileStream stream = File.OpenRead(fileName))
