@@ -67,7 +67,7 @@ namespace WebCmsCreator
             }
             // Source lines are joined with <br /> inside a single paragraph; there is no break
             // after the last line.
-            string contentBody = string.Join("<br />" + Environment.NewLine, outputLines);
+            string contentBody = string.Join(HtmlTags.LINEBREAK + Environment.NewLine, outputLines);
 
             sb.AppendLine(contentBody);
             sb.AppendLine(HtmlTags.CloseTag("p"));
