@@ -402,10 +402,7 @@ namespace WebCmsCreator
             }
 
             string fullname = MiscFunctions.PathCombine(DefinitionDir, retVal);
-            string templateHtml = File.ReadAllText(fullname);
-
-
-            return templateHtml; 
+            return File.ReadAllText(fullname);
         }
 
         void CreateContentPages(string [] dirs)

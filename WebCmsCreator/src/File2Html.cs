@@ -86,8 +86,7 @@ namespace WebCmsCreator
 
                 sb.AppendLine(HtmlTags.OpenTag("ul", "section-links-div-ul-id", "section-links-div-ul-class link-list-ul-class"));
 
-                List<PageData> sections = page.Sections.ToList();
-                foreach (PageData pg in sections)
+                foreach (PageData pg in page.Sections)
                 {
                     // Hidden sections are skipped in the list, but the heading is written even
                     // when every section is hidden.

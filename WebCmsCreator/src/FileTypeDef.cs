@@ -83,8 +83,6 @@ namespace WebCmsCreator
         /// </summary>
         public static string GenerateFromHtml(PageData page)
         {
-            StringBuilder sb = new StringBuilder();
-
             string content = File.ReadAllText(page.SrcFile);
             int i1 = content.IndexOf("<body", StringComparison.InvariantCultureIgnoreCase);
             i1 = i1 < 0 ? 0 : content.IndexOf('>', i1) + 1;
@@ -92,9 +90,7 @@ namespace WebCmsCreator
             if (i2 < i1)
                 i2 = content.Length;
 
-            sb.Append(content.Substring(i1, i2 - i1));
-
-            return sb.ToString();
+            return content.Substring(i1, i2 - i1);
         }
 
         /// <summary>
